@@ -65,6 +65,40 @@ namespace Advanced.Debug.Tests
         }
 
         [Fact]
+        public void StartStartsTheStopWatchForTimestamps()
+        {
+            AdvancedDebug.Start();
+            AdvancedDebug.Add("early");
+            Thread.Sleep(20);
+            AdvancedDebug.Add("late");
+            AdvancedDebug.Stop();
+
+            String[] lines = WaitFor("late").Split("\r\n");
+            Assert.True(long.Parse(lines[1].Split(' ')[0]) > long.Parse(lines[0].Split(' ')[0]));
+        }
+
+        [Fact]
+        public void RestartDoesNotWriteFlushedLinesAgain()
+        {
+            for (int i = 0; i < 200; i++)
+            {
+                AdvancedDebug.Add("line " + i);
+            }
+            AdvancedDebug.Start();
+            AdvancedDebug.Stop();
+            WaitFor("Message: line 199 ");
+            AdvancedDebug.Start();
+            AdvancedDebug.Add("marker");
+            AdvancedDebug.Stop();
+
+            String[] lines = WaitFor("marker").Split("\r\n");
+            for (int i = 0; i < 200; i++)
+            {
+                Assert.Single(lines, l => l.EndsWith("Message: line " + i + " "));
+            }
+        }
+
+        [Fact]
         public void ToFileAppendsUtf8()
         {
             AdvancedDebug.ToFile("Gr\u00fc\u00dfe ");

@@ -91,6 +91,7 @@ namespace Advanced.Debug
                         {
                             ToFile(message);
                         }
+                        MessageQueue.Clear();
                     }
                 }
             }
@@ -101,6 +102,7 @@ namespace Advanced.Debug
             if (Enabled)
             {
                 stopping = false;
+                StopWatch.Start();
                 printThread = new Thread(new ThreadStart(ProcessQueue));
                 printThread.Start();
             }
