@@ -39,7 +39,6 @@ namespace Advanced.Debug
             {
                 var name = Assembly.GetCallingAssembly().FullName;
 
-                var method = new StackFrame(1).GetMethod();
                 Console.WriteLine("Assembly: {0} Message: {1}", name, message);
             }
         }
